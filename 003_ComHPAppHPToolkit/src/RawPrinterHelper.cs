@@ -98,24 +98,24 @@ namespace Com.HP.App.HPToolkit
                 {
                     appName = string.Empty;
                 }
-                string appDir = "\\Velvito-Calmelix";
+                string appDir = Path.DirectorySeparatorChar + "Velvito-Calmelix";
 
                 fileNameWithPath.Append(appDir);
                 if (!Directory.Exists(fileNameWithPath.ToString()))
                 {
-                    fileNameWithPath.Append("\\").Append(appName).Append("\\");
+                    fileNameWithPath.Append(Path.DirectorySeparatorChar).Append(appName).Append(Path.DirectorySeparatorChar);
                     OSUtils.SetEveryoneFullAccessDirectorySecurity(fileNameWithPath.ToString());
                 }
                 else
                 {
-                    fileNameWithPath.Append("\\").Append(appName).Append("\\");
+                    fileNameWithPath.Append(Path.DirectorySeparatorChar).Append(appName).Append(Path.DirectorySeparatorChar);
                     if (!Directory.Exists(fileNameWithPath.ToString()))
                     {
                         OSUtils.SetEveryoneFullAccessDirectorySecurity(fileNameWithPath.ToString());
                     }
                 }
                 string foldername = fileNameWithPath.ToString();
-                string filename = szFileName.Substring(szFileName.LastIndexOf("\\") + 1);
+                string filename = Path.GetFileName(szFileName);
 
                 // Copy the file.
                 if (!File.Exists(foldername + filename))

@@ -6,8 +6,6 @@ namespace Com.HP.App.Device.Communication
     using System;
     using System.Collections.Generic;
     using System.IO;
-    using Com.HP.App.HPTools.ExceptionHandlingTools;
-    using Com.HP.App.HPTools.PlatformSpecificTools;
     using System.Threading;
 
     public class HttpCompUSBCommunication : IHttpCommunication

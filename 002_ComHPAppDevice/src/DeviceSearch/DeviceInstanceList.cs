@@ -2,7 +2,6 @@ namespace Com.HP.App.Device.DeviceSearch
 {
     using System.Collections.Generic;
     using Com.HP.App.HPTools.LogTools;
-    using Com.HP.App.HPTools.PlatformSpecificTools;
     using Com.HP.App.HPTools.Registry;
     using System.Drawing.Printing;
 

@@ -54,7 +54,7 @@ namespace Com.HP.App.HPToolkit.HPDevice
         /// Concatenated directly onto each subfolder path, so the file must sit directly in that
         /// folder under this exact name.
         /// </summary>
-        protected readonly string DriverListFile = @"\DriverList.xml";
+        protected readonly string DriverListFile = Path.DirectorySeparatorChar + "DriverList.xml";
 
         /// <summary>
         /// Loads all the object definitions in a given folder.  Returns the 

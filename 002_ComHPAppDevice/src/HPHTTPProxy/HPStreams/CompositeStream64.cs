@@ -1,7 +1,6 @@
 namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
 {
     using System;
-    using Com.HP.App.HPTools.ExceptionHandlingTools;
     using Com.HP.App.HPTools.LogTools;
     using System.IO;
     using System.Threading;

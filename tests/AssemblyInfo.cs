@@ -1,0 +1,4 @@
+using Xunit;
+
+// The tests share the process's registry, working folder, environment and loopback ports.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
