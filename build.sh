@@ -4,13 +4,15 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 
+sudo=""; [ "$(id -u)" -eq 0 ] || sudo=sudo
 need=()
 command -v mono >/dev/null || need+=(mono-complete)
 command -v xvfb-run >/dev/null || need+=(xvfb)
 command -v xauth >/dev/null || need+=(xauth)
 command -v gcc >/dev/null || need+=(gcc libc6-dev)
+command -v openssl >/dev/null || need+=(openssl)
+command -v cupsd >/dev/null || need+=(cups)
 if [ ${#need[@]} -gt 0 ]; then
-  sudo=""; [ "$(id -u)" -eq 0 ] || sudo=sudo
   $sudo apt-get update -qq
   DEBIAN_FRONTEND=noninteractive $sudo apt-get install -y -qq --no-install-recommends "${need[@]}" >/dev/null
 fi
@@ -18,6 +20,11 @@ fi
 dotnet build HP.slnx -nologo -v q
 
 if [ "${1:-}" = test ]; then
+  # CUPS, with the two print queues that the queue-list test expects.
+  pgrep -x cupsd >/dev/null || $sudo cupsd
+  for i in $(seq 50); do lpstat -r >/dev/null 2>&1 && break; sleep 0.2; done
+  for queue in HPTests-Queue-A HPTests-Queue-B; do $sudo lpadmin -p $queue -E -v socket://127.0.0.1:9100; done
+
   packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
   results=tests/bin/results.xml
   status=0

@@ -1,5 +1,6 @@
 using System;
 using System.Net.Sockets;
+using System.IO;
 using Com.HP.App.Device.HPHTTPProxy.HPStreams;
 using Com.HP.App.HPTools.LogTools;
 
