@@ -18,8 +18,9 @@ namespace HPTests.HPDevice
                 DeviceListSimulator simulator = new DeviceListSimulator(printers.Logger, printers.Registry);
 
                 List<IDeviceList.DeviceInstance> queues = simulator.GetDeviceInstanceList();
-                Assert.Equal(new[] { "HPTests Network Printer", "HPTests WSD Printer", "HPTests Simulated Printer" }, queues.Select(q => q.FriendlyName));
-                Assert.Equal(new[] { false, false, true }, queues.Select(q => q.IsSimulated));
+                Assert.Equal(new[] { "HPTests Network Printer", "HPTests WSD Printer", "HPTests USB Printer", "HPTests Simulated Printer" },
+                    queues.Select(q => q.FriendlyName));
+                Assert.Equal(new[] { false, false, false, true }, queues.Select(q => q.IsSimulated));
                 Assert.Equal(new List<string> { "WSD-HPTests-1" }, printers.Registry.ReadMultiStringValue(RegistryHive.LocalMachine,
                     @"SYSTEM\CurrentControlSet\Control\Print\Printers\HPTests WSD Printer\DsSpooler", "portName"));
                 Assert.Equal(1u, printers.Registry.ReadDwordValue(RegistryHive.CurrentUser,
@@ -38,7 +39,7 @@ namespace HPTests.HPDevice
 
                 List<IHttpCommunication> found = local.FindDevices(null).Select(device => device.HttpCommunication).ToList();
 
-                Assert.Equal(4, found.Count);
+                Assert.Equal(5, found.Count);
                 IHttpCommunication network = found.Single(c => c.PrintQueueFriendlyName == "HPTests Network Printer");
                 Assert.IsType<HttpWebCommunication>(network);
                 Assert.Equal(new List<string> { "127.0.0.1", "localhost" }, network.AddressList);
@@ -46,6 +47,9 @@ namespace HPTests.HPDevice
                 IHttpCommunication wsd = found.Single(c => c.PrintQueueFriendlyName == "HPTests WSD Printer");
                 Assert.Equal(DeviceConnectionType.WSD, wsd.ConnectionType);
                 Assert.Equal("AA-BB-CC-00-00-02", wsd.MacAddress);
+                IHttpCommunication usb = found.Single(c => c.PrintQueueFriendlyName == "HPTests USB Printer");
+                Assert.IsType<HttpCompUSBCommunication>(usb);
+                Assert.Equal("USB001", usb.PortName);
                 IHttpCommunication simulated = found.Single(c => c.PrintQueueFriendlyName == "HPTests Simulated Printer");
                 Assert.IsType<HttpCommunicationSimulator>(simulated);
                 Assert.Contains("Simulated", simulated.HttpGetRequest(new HttpRequest("/DevMgmt/ProductConfigDyn.xml"), false).Body);

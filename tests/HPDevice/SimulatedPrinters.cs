@@ -31,7 +31,7 @@ namespace HPTests.HPDevice
         {
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             Microsoft.Win32.RegistryKey machine = Microsoft.Win32.Registry.LocalMachine;
-            foreach (string printer in new[] { "HPTests Network Printer", "HPTests WSD Printer", "HPTests Simulated Printer" })
+            foreach (string printer in new[] { "HPTests Network Printer", "HPTests WSD Printer", "HPTests USB Printer", "HPTests Simulated Printer" })
             {
                 machine.DeleteSubKeyTree(@"SYSTEM\CurrentControlSet\Control\Print\Printers\" + printer, false);
             }
