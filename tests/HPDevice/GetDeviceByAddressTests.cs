@@ -11,7 +11,7 @@ namespace HPTests.HPDevice
     {
         private const string Adapters = "<Adapters><Adapter><HardwareAddress>00-11-22-33-44-66</HardwareAddress></Adapter></Adapters>";
 
-        private static LocalDevices Local()
+        public static LocalDevices Local()
         {
             ILogger logger = new HPLogger(false);
             return new LocalDevices(logger, new RegistryImpl(null), new DeviceInstanceList(logger, new RegistryImpl(null)));

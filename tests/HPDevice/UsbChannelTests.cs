@@ -7,7 +7,6 @@ using Com.HP.App.Device.DeviceSearch;
 using Com.HP.App.Device.HPHTTPProxy;
 using Com.HP.App.Device.HPHTTPProxy.HPStreams;
 using Com.HP.App.HPTools.LogTools;
-using Com.HP.App.HPTools.Registry;
 using Xunit;
 
 namespace HPTests.HPDevice
@@ -73,7 +72,7 @@ namespace HPTests.HPDevice
         [Fact]
         public void SpoolerPortThatAnswersGivesAUsbDevice()
         {
-            LocalDevices local = new LocalDevices(_logger, new RegistryImpl(null), new DeviceInstanceList(_logger, new RegistryImpl(null)));
+            LocalDevices local = GetDeviceByAddressTests.Local();
 
             IHttpCommunication communication = local.GetDeviceBySpoolerPortName("USB001").HttpCommunication;
 

@@ -10,7 +10,7 @@ namespace Com.HP.EVRARIA.EWSLauncherUI
     /// </summary>
     public class LauncherDialog : Form
     {
-        protected readonly FlowLayoutPanel m_buttons;
+        private readonly FlowLayoutPanel m_buttons;
 
         protected LauncherDialog(string culture)
         {
