@@ -430,7 +430,7 @@ namespace Com.HP.App.HPToolkit
 				string fixedName = null;
 				string resName = null;
 				string resLocation = null;
-				for(int x = 1; x < m_DeviceInheritanceList.Count; x++)
+				for(int x = 1; x <= m_DeviceInheritanceList.Count; x++)
 				{
 					guidDevName = (string) m_DeviceInheritanceList[x];
 					fixedName = guidDevName.Replace(' ', '_');

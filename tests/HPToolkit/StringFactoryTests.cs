@@ -50,17 +50,18 @@ namespace HPTests.HPToolkit
             Assert.Equal("Hello from ModelA", strings.GetString("Hello"));
             Assert.Equal("Base tray", strings.GetString("Tray"));
             Assert.Equal("", strings.GetString("Blank"));
+            Assert.Equal("Found 3 printers of $", strings.GetString("Found", "3"));
         }
 
         [Fact]
-        public void MissingKeyGivesThePlaceholderOrWithADeviceAnEmptyString()
+        public void MissingKeyGivesThePlaceholderWithOrWithoutADevice()
         {
             StringFactory strings = new StringFactory(null, "ar-SA");
             Assert.Equal("rtl", strings.TextDirection);
             Assert.Equal("Key Nothing not found.", strings.GetString("Nothing"));
 
             strings.StringFactoryDevice = ClientDeviceTests.ModelADevice();
-            Assert.Equal("", strings.GetString("Nothing"));
+            Assert.Equal("Key Nothing not found.", strings.GetString("Nothing"));
         }
     }
 }
