@@ -35,11 +35,11 @@ namespace HPTests.HPDevice
                 HttpResponse get = communication.HttpGetRequest(new HttpRequest("/DevMgmt/ProductConfigDyn.xml"), false);
                 Assert.Equal("200", get.ResponseCode);
                 Assert.Equal("<ProductConfigDyn/>", get.Body);
-                Assert.Equal("200", communication.HttpPutRequest(new HttpRequest("/Settings.xml", "<On/>", HttpRequest.MethodFilter.Put), false).ResponseCode);
+                Assert.Equal("200", communication.HttpPutRequest(new HttpRequest("/Settings.xml", "<Job>Gr\u00fc\u00dfe</Job>", HttpRequest.MethodFilter.Put), false).ResponseCode);
                 Assert.Equal("200", communication.HttpPostRequest(new HttpRequest("/Jobs", "<Job/>"), false).ResponseCode);
                 Assert.Equal("200", communication.HttpDeleteRequest(new HttpRequest("/Settings.xml", HttpRequest.MethodFilter.Delete), false).ResponseCode);
                 Assert.Equal("404", communication.HttpGetRequest(new HttpRequest("/Settings.xml"), false).ResponseCode);
-                Assert.Equal(new[] { "PUT /Settings.xml <On/>", "POST /Jobs <Job/>", "DELETE /Settings.xml " }, device.Requests.Skip(1).Take(3));
+                Assert.Equal(new[] { "PUT /Settings.xml <Job>Gr\u00fc\u00dfe</Job>", "POST /Jobs <Job/>", "DELETE /Settings.xml " }, device.Requests.Skip(1).Take(3));
             }
         }
 

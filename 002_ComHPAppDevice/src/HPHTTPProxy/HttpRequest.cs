@@ -213,7 +213,7 @@ namespace Com.HP.App.Device.HPHTTPProxy
                 else
                 {
                     // ADD CONTENT
-                    AddHeader("CONTENT-LENGTH", Body.Length.ToString());
+                    AddHeader("CONTENT-LENGTH", Encoding.UTF8.GetByteCount(Body).ToString());
                 }
 
 
