@@ -167,8 +167,8 @@ namespace Com.HP.App.HPToolkit
             IntPtr pBytes;
             Int32 dwCount;
 
-            // How many characters are in the string?
-            dwCount = szString.Length;
+            // How many bytes does the string take in the system's default (ANSI) encoding?
+            dwCount = Encoding.Default.GetByteCount(szString);
 
             // Assume that the printer is expecting ANSI text, and then convert
             // the string to ANSI text.

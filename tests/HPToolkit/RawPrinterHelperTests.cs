@@ -38,12 +38,12 @@ namespace HPTests.HPToolkit
 
                 Assert.True(SendBytes("Office Printer", "raw bytes"));
                 Assert.True(RawPrinterHelper.SendFileToPrinter("Office Printer", document));
-                Assert.True(RawPrinterHelper.SendStringToPrinter("Office Printer", "string contents"));
+                Assert.True(RawPrinterHelper.SendStringToPrinter("Office Printer", "Gr\u00fc\u00dfe \u20ac5"));
 
                 string printed = Path.Combine(spool.Path, "Office Printer");
                 Assert.Equal("raw bytes", File.ReadAllText(Path.Combine(printed, "1.prn")));
                 Assert.Equal("file contents", File.ReadAllText(Path.Combine(printed, "2.prn")));
-                Assert.Equal("string contents", File.ReadAllText(Path.Combine(printed, "3.prn")));
+                Assert.Equal("Gr\u00fc\u00dfe \u20ac5", File.ReadAllText(Path.Combine(printed, "3.prn"), Encoding.Default));
                 Assert.True(File.Exists(copy));
                 File.Delete(copy);
             }
