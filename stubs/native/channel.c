@@ -1,26 +1,23 @@
 /*
  * Stand-in for the USB and Dot4 channel libraries (hppccompio, hppdcompio, hpbuio32, FXCompChannel,
- * d4channel); one source, built under each name, with the functions that their DllImports declare.
+ * d4channel); one source, built under each name (each library keeps its own state), with the
+ * functions of their DllImports that the project's code calls.
  * An opened port or Dot4 address is a TCP connection to 127.0.0.1 on the port that the CHANNEL_PORT
- * environment variable names, so HTTP over "USB" reaches a local server; reads and writes go over it.
- * The exclusive lock holds one key at a time, for its duration in ms; while it is held only a port
- * name that carries the key ("USB001[key]") opens, and only that key releases it. The stand-in
- * device raises no interrupts.
+ * environment variable names, so HTTP over "USB" reaches a local server; reads and writes go over it,
+ * each waiting up to 10 s. The exclusive lock holds one key at a time, for its duration in ms; while
+ * it is held only a port name that carries the key ("USB001[key]") opens, and only that key releases it.
  */
 #include <arpa/inet.h>
 #include <netinet/in.h>
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
-#include <sys/ioctl.h>
 #include <sys/socket.h>
 #include <sys/time.h>
 #include <time.h>
 #include <unistd.h>
 
 static int channel = -1;
-static uint64_t timeout_ms = 10000;
-static uint64_t last_status;
 static char lock_key[256];
 static struct timespec lock_end;
 
@@ -54,7 +51,7 @@ static int connect_endpoint(void)
 {
     const char *port = getenv("CHANNEL_PORT");
     struct sockaddr_in address;
-    struct timeval tv = { (time_t)(timeout_ms / 1000), (suseconds_t)(timeout_ms % 1000) * 1000 };
+    struct timeval tv = { 10, 0 };
     int fd;
 
     if (port == NULL || (fd = socket(AF_INET, SOCK_STREAM, 0)) < 0)
@@ -78,7 +75,6 @@ int OpenBulk(const char *port)
     if (channel >= 0 || !key_allowed(port_key(port, key, sizeof key)))
         return 0;
     channel = connect_endpoint();
-    last_status = channel >= 0 ? 0 : 1;
     return channel >= 0;
 }
 
@@ -91,21 +87,11 @@ int CloseBulk(void)
     return 1;
 }
 
-int IsConnected(const char *port)
-{
-    int fd = connect_endpoint();
-    if (fd < 0)
-        return 0;
-    close(fd);
-    return 1;
-}
-
 /* Reads what has come, up to *size bytes; at the end of the connection *size is 0. */
 int ReadBulk(unsigned char *bytes, uint64_t *size)
 {
     ssize_t n = channel < 0 ? -1 : recv(channel, bytes, (size_t)*size, 0);
     *size = n > 0 ? (uint64_t)n : 0;
-    last_status = n < 0;
     return n >= 0;
 }
 
@@ -118,36 +104,10 @@ int WriteBulk(const unsigned char *bytes, uint64_t *size)
             break;
         sent += (uint64_t)n;
     }
-    last_status = sent != *size;
+    if (sent == *size)
+        return 1;
     *size = sent;
-    return last_status == 0;
-}
-
-void SetTimeout(uint64_t timeout)
-{
-    timeout_ms = timeout;
-}
-
-void SetOpenTimeout(uint64_t timeout)
-{
-}
-
-uint64_t GetTimeout(void)
-{
-    return timeout_ms;
-}
-
-uint64_t GetLastStatus(void)
-{
-    return last_status;
-}
-
-uint64_t BytesAvailable(void)
-{
-    int available = 0;
-    if (channel < 0 || ioctl(channel, FIONREAD, &available) != 0)
-        return 0;
-    return (uint64_t)available;
+    return 0;
 }
 
 int ExclusiveBulkLock(const char *port, const char *key, uint64_t duration)
@@ -173,31 +133,6 @@ int ExclusiveBulkUnlock(const char *port, const char *key)
     return 1;
 }
 
-int ExclusiveBulkCheckPermission(const char *port, const char *key)
-{
-    return key_allowed(key);
-}
-
-void *OpenInterrupt(const char *port)
-{
-    return NULL;
-}
-
-int WaitForInterruptEvent(void *interruptEvent)
-{
-    return 0;
-}
-
-int CloseInterrupt(void)
-{
-    return 1;
-}
-
-int CancelInterrupt(void)
-{
-    return 1;
-}
-
 /* Dot4 (d4channel): the same connection. */
 int OpenConnection(const char *address, int port, const char *serviceName, int stream)
 {
@@ -217,9 +152,4 @@ int Read(unsigned char *bytes, uint64_t *size)
 int Write(const unsigned char *bytes, uint64_t *size)
 {
     return WriteBulk(bytes, size);
-}
-
-uint64_t Available(void)
-{
-    return BytesAvailable();
 }

@@ -82,11 +82,12 @@ namespace HPTests.HPDevice
         }
 
         [Fact]
-        public void CompositeStream64AndDot4StreamOpenWriteReadAndClose()
+        public void ChannelStreamsAreOpenTogetherAndEachWritesReadsAndCloses()
         {
-            foreach (HPStream stream in new HPStream[] { new CompositeStream64(_logger), new Dot4Stream(_logger, 1, "PRINT", true) })
+            HPStream[] streams = { new CompositeStream(_logger, new USBCompStreamsInterface(_logger)), new CompositeStream64(_logger), new Dot4Stream(_logger, 1, "PRINT", true) };
+            Assert.All(streams, stream => Assert.True(stream.OpenConnection("USB001", -1)));
+            foreach (HPStream stream in streams)
             {
-                Assert.True(stream.OpenConnection("USB001", -1));
                 byte[] request = Encoding.ASCII.GetBytes("GET /a HTTP/1.1\r\nHost: device\r\n\r\n");
                 stream.Write(request, 0, request.Length);
                 string answer = "";
