@@ -14,8 +14,8 @@ using Launcher = Com.HP.EVRARIA.EWSLauncher.EWSLauncher;
 namespace HPTests.EWSLauncher
 {
     /// <summary>
-    /// The launcher as Main puts it together, over printers installed into the registry; the first
-    /// commit's usingMock records the browser and dialog calls in testResultString.
+    /// The launcher as Main puts it together, over printers installed into the registry; with
+    /// usingMock set, it records the browser and dialog calls in testResultString.
     /// </summary>
     public class EWSLauncherTests : IDisposable
     {

@@ -7,7 +7,7 @@ namespace Com.HP.App.Device.DeviceSettings
     {
     }
 
-    // The values that the settings classes name; an enum gets its members where code uses them.
+    // The value types of the settings classes; they have no members.
     public enum OnOff { }
     public enum EnableDisable { }
     public enum ConfigMethod { }
