@@ -94,7 +94,7 @@ int SDI_getNumDiscoveredDevices(int *numDevices)
     return device_count < 0 ? SDI_ERROR : SDI_SUCCESS;
 }
 
-/* Copies text into buf where it fits with its NUL; otherwise *needed is the size it takes. */
+/* Copies text into buf where it fits with its NUL (*copied: its length); otherwise *copied is the size it takes. */
 static int copy_out(const char *text, char *buf, uint32_t bufSize, uint32_t *copied)
 {
     size_t length = strlen(text);
