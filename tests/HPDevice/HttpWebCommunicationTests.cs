@@ -72,6 +72,10 @@ namespace HPTests.HPDevice
                 Assert.Equal("secure", communication.HttpGetRequest(new HttpRequest("/page"), false).Body);
                 Assert.Equal(new[] { "secure", "secure" }, communication.MultipleHttpGetRequests(
                     new List<HttpRequest> { new HttpRequest("/page"), new HttpRequest("/page") }, false).Select(r => r.Body));
+
+                https.Moved.Add("/page");
+                Assert.Equal("301", communication.HttpGetRequest(new HttpRequest("/page"), false).ResponseCode);
+                Assert.Equal(new[] { "301" }, communication.MultipleHttpGetRequests(new List<HttpRequest> { new HttpRequest("/page") }, false).Select(r => r.ResponseCode));
             }
         }
 
@@ -87,7 +91,8 @@ namespace HPTests.HPDevice
                 List<HttpResponse> responses = Communication(device.Port).MultipleHttpGetRequests(
                     new List<HttpRequest> { new HttpRequest("/a"), new HttpRequest("/b"), new HttpRequest("/c") }, false);
 
-                Assert.Equal(2, device.Connections);
+                Assert.Equal(3, device.Connections);
+                Assert.Equal(new[] { "200", "404", "200" }, responses.Select(r => r.ResponseCode));
                 Assert.Equal("C", responses.Last().Body);
             }
         }

@@ -153,7 +153,7 @@ namespace Com.HP.App.Device.Communication
                         response = HandleHttpRequest(request, ioStream);
 
                         // If we encounter an https redirect response, quick out of the loop.
-                        if (IsResponseHttpsRedirect(response.ResponseCode))
+                        if (!secure && IsResponseHttpsRedirect(response.ResponseCode))
                         {
                             m_logger.LogInfo("Need to redirect to HTTPS", LogMessageType.Information);
                             break;
@@ -173,6 +173,8 @@ namespace Com.HP.App.Device.Communication
                             }
 
                             m_logger.LogInfo("Connection closed making multiple requests; re-opened", LogMessageType.Information);
+                            response = HandleHttpRequest(request, ioStream);
+                            responses.Add(response);
                         }
                         else
                         {
@@ -181,7 +183,7 @@ namespace Com.HP.App.Device.Communication
                     }
 
                     ioStream.Close();
-                    if (IsResponseHttpsRedirect(response.ResponseCode))
+                    if (!secure && IsResponseHttpsRedirect(response.ResponseCode))
                     {
                         m_logger.LogInfo("Opening HTTPS connection", LogMessageType.Information);
                         responses = this.InternalMultipleHttpGetRequests(requests, true);
@@ -216,7 +218,7 @@ namespace Com.HP.App.Device.Communication
                     }
                 }
 
-                if (IsResponseHttpsRedirect(response.ResponseCode))
+                if (!secure && IsResponseHttpsRedirect(response.ResponseCode))
                 {
                     m_logger.LogInfo("Opening HTTPS connection", LogMessageType.Information);
                     response = this.HandleHttpRequest(request, true);
