@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using Com.HP.App.Device.Communication;
 using Com.HP.App.Device.Discovery;
 using Com.HP.App.Device.HPHTTPProxy;
@@ -94,6 +95,28 @@ namespace HPTests.HPDevice
                 Assert.Equal(3, device.Connections);
                 Assert.Equal(new[] { "200", "404", "200" }, responses.Select(r => r.ResponseCode));
                 Assert.Equal("C", responses.Last().Body);
+            }
+        }
+
+        [Fact]
+        public void ByteReadsEndWithMinusOneOnceTheDeviceCloses()
+        {
+            ILogger logger = new HPLogger(false);
+            using (TestHttpServer http = new TestHttpServer(8080) { CloseAfterResponse = true })
+            using (TestHttpServer https = new TestHttpServer(443, true) { CloseAfterResponse = true })
+            {
+                foreach (HPStream stream in new HPStream[] { new TcpStream(logger, 8080), new TlsStream(logger) })
+                {
+                    Assert.True(stream.OpenConnection("127.0.0.1", 5000));
+                    byte[] request = Encoding.ASCII.GetBytes("GET /a HTTP/1.1\r\n\r\n");
+                    stream.Write(request, 0, request.Length);
+                    StringBuilder answer = new StringBuilder();
+                    for (int b = stream.Read(); b != -1 && answer.Length < 100; b = stream.Read())
+                    {
+                        answer.Append((char)b);
+                    }
+                    Assert.Equal("HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\n\r\n", answer.ToString());
+                }
             }
         }
 

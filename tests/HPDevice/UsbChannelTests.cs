@@ -82,8 +82,9 @@ namespace HPTests.HPDevice
         }
 
         [Fact]
-        public void ChannelStreamsAreOpenTogetherAndEachWritesReadsAndCloses()
+        public void ChannelStreamsAreOpenTogetherAndEachWritesReadsToTheEndAndCloses()
         {
+            _device.CloseAfterResponse = true;
             HPStream[] streams = { new CompositeStream(_logger, new USBCompStreamsInterface(_logger)), new CompositeStream64(_logger), new Dot4Stream(_logger, 1, "PRINT", true) };
             Assert.All(streams, stream => Assert.True(stream.OpenConnection("USB001", -1)));
             foreach (HPStream stream in streams)
@@ -99,6 +100,7 @@ namespace HPTests.HPDevice
                     answer += Encoding.ASCII.GetString(buffer, 0, read);
                 }
                 Assert.StartsWith("HTTP/1.1 200 OK", answer);
+                Assert.Equal(-1, stream.Read());
                 stream.Close();
             }
         }

@@ -127,7 +127,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
         /// <summary>
         /// Read a single byte from the stream
         /// </summary>
-        /// <returns>The byte read, or -1 if the channel is not open</returns>
+        /// <returns>The byte read, or -1 if the channel is not open or nothing could be read</returns>
         public override int Read()
         {
             int result = -1;
@@ -135,8 +135,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
             if (m_didChannelOpen)
             {
                 byte[] singleByte = new byte[1];
-                result = Read(singleByte, 0, 1);
-                if (-1 != result)
+                if (0 < Read(singleByte, 0, 1))
                 {
                     result = singleByte[0];
                 }

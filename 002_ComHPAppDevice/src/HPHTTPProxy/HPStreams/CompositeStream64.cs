@@ -87,8 +87,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
             if (m_didChannelOpen)
             {
                 byte[] array = new byte[1];
-                returnValue = Read(array, 0, 1);
-                if (returnValue != -1)
+                if (0 < Read(array, 0, 1))
                 {
                     returnValue = (int)array[0];
                 }

@@ -156,15 +156,14 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
         /// NOTE: This function reads one byte at a time and may adversely affect
         /// streaming performance.
         /// </summary>
-        /// <returns>the next byte or -1 if an error occurred</returns>
+        /// <returns>the next byte or -1 if an error occurred or nothing was read</returns>
         public override Int32 Read()
         {
             Int32 retVal = -1;
             if (m_didChannelOpen)
             {
                 Byte[] buffer = new Byte[1];
-                retVal = Read(buffer, 0, 1);
-                if (retVal != -1)  // The retVal would be -1 if there was an error
+                if (0 < Read(buffer, 0, 1))  // Read gives -1 on an error and 0 where nothing came
                 {
                     retVal = buffer[0];
                 }

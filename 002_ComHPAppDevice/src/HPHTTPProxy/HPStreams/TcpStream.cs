@@ -160,8 +160,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
             if (m_clientSocket != null)
             {
                 byte[] readOne = new byte[1];
-                ret = Read(readOne, 0, 1);
-                if (ret != -1)
+                if (0 < Read(readOne, 0, 1))
                 {
                     ret = readOne[0];
                 }

@@ -96,8 +96,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
             if (m_clientSocket != null)
             {
                 var readbuffer = new byte[1];
-                retvalue = this.Read(readbuffer, 0, 1);
-                if (retvalue != -1)
+                if (0 < this.Read(readbuffer, 0, 1))
                 {
                     retvalue = readbuffer[0];
                 }
