@@ -34,7 +34,10 @@ namespace Com.HP.App.Device.DeviceSearch
             if (File.Exists(DeviceSimulatorXmlFile))
             {
                 // Read in our XML
-                m_deviceSimulator = RetrieveDeviceSimulator(File.OpenRead(DeviceSimulatorXmlFile));
+                using (Stream deviceSimulatorStream = File.OpenRead(DeviceSimulatorXmlFile))
+                {
+                    m_deviceSimulator = RetrieveDeviceSimulator(deviceSimulatorStream);
+                }
 
                 // Populate the registry from the device simulator 
                 PopulateRegistry();

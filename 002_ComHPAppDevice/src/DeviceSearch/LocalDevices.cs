@@ -748,9 +748,10 @@ namespace Com.HP.App.Device.DeviceSearch
                 {
                     wsStarStatusUrl = string.Format("{0}{1}{2}", WSSTAR_STATUS_URL_HEADER, hostNameOrIpAddress, WSSTAR_STATUS_URL_FOOTER);
                 }
-                WebClient client = new WebClient();
-                client.DownloadString(wsStarStatusUrl);
-                client.Dispose();
+                using (WebClient client = new WebClient())
+                {
+                    client.DownloadString(wsStarStatusUrl);
+                }
 
                 Assembly assembly = Assembly.Load(wsstarDeviceObj.assembly);
                 Type type = assembly.GetType(wsstarDeviceObj.@class);
@@ -958,7 +959,7 @@ namespace Com.HP.App.Device.DeviceSearch
                         }
                         catch (Exception ex)
                         {
-                            m_logger.LogError("Exception parsing WSD URI: {0}" + ex.Message, LogMessageType.Info);
+                            m_logger.LogError(string.Format("Exception parsing WSD URI: {0}", ex.Message), LogMessageType.Info);
                         }
                     }
                     else
