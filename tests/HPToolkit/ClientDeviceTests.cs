@@ -48,7 +48,7 @@ namespace HPTests.HPToolkit
             Assert.Equal(new ArrayList { "ModelA", "BaseModel" }, device.InheritanceList);
             Assert.Equal(25, device["PageCount"]);
             Assert.Equal("Base Model", device.ModelName);
-            Assert.Equal("Office_Printer on IP_127.0.0.1", device["Title"]);
+            Assert.Equal("Office_Printer on IP_127.0.0.1 at 127.0.0.1", device["Title"]);
             Assert.Equal(Device.ConnectionOverride.networked, device.OverrideConnection);
             Assert.Equal("00_11_22_33_44_55", device.DeviceIdentifier);
 
@@ -75,7 +75,7 @@ namespace HPTests.HPToolkit
         }
 
         [Fact]
-        public void UnknownSubstitutionOrANonDeviceObjectClassIsRefused()
+        public void UnknownSubstitutionOrANonDeviceObjectClassIsRefusedAndNoFriendlyNameIsEmpty()
         {
             using (TestFolder products = new TestFolder())
             {
@@ -84,20 +84,23 @@ namespace HPTests.HPToolkit
                 products.Write("Plain/Plain.xml", "<DeviceDefinition><ConstructorList/><ObjectList>" +
                     "<Object name=\"Text\" assembly=\"mscorlib\"><ClassName>System.Text.StringBuilder</ClassName><ParameterList/></Object>" +
                     "</ObjectList></DeviceDefinition>");
+                products.Write("Unnamed/Unnamed.xml", "<DeviceDefinition><ConstructorList><ValueList>" +
+                    "<Value name=\"Name\" dataType=\"string\">[$$FixedFriendlyName$$]</Value></ValueList></ConstructorList></DeviceDefinition>");
 
                 Exception substitution = Assert.Throws<DevKitBaseException>(() => Build(products.Path, "Bad"));
                 Assert.Contains("$$Missing$$", substitution.Message);
                 ClientDevice plain = Build(products.Path, "Plain");
                 Exception notDeviceObject = Assert.Throws<DevKitBaseException>(() => plain["Text"]);
                 Assert.Contains("System.Text.StringBuilder", notDeviceObject.Message);
+                Assert.Equal("[]", Build(products.Path, "Unnamed", new ArrayList())["Name"]);
             }
         }
 
-        private static ClientDevice Build(string products, string model)
+        private static ClientDevice Build(string products, string model, ArrayList friendlyNames = null)
         {
             DriverListModel driverModel = new DriverListModel();
             driverModel.name = model;
-            return new ClientDevice(null, "guid-3", null, driverModel, new ArrayList { model }, "USB001", new ArrayList(), 0,
+            return new ClientDevice(null, "guid-3", null, driverModel, friendlyNames ?? new ArrayList { model }, "USB001", new ArrayList(), 0,
                 new ArrayList(), null, null, model, products, false, true, false, null, new System.Collections.Specialized.NameValueCollection(), null);
         }
     }

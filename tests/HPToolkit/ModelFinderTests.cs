@@ -19,9 +19,11 @@ namespace HPTests.HPToolkit
                 drivers.Write("driverA/DriverList.xml", DriverListXml);
                 drivers.Write("driverB/DriverList.xml", "<DriverList><Model name=\"Model B\"><Driver>Driver B</Driver></Model></DriverList>");
                 drivers.Write("noList/readme.txt", "no DriverList.xml here");
+                drivers.Write("noDrivers/DriverList.xml", "<DriverList><Model name=\"Model C\"/></DriverList>");
+                drivers.Write("noModels/DriverList.xml", "<DriverList/>");
                 ModelFinder finder = new ModelFinder();
 
-                Assert.Equal(2, finder.LoadModels(drivers.Path));
+                Assert.Equal(4, finder.LoadModels(drivers.Path));
                 Assert.Equal("Model A", finder["driver a ps"].name);
                 Assert.Equal("Model B", finder["Driver B"].name);
                 Assert.Equal("BaseModel", finder.Parents["Model A"]);

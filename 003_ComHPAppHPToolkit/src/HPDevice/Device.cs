@@ -194,7 +194,7 @@ namespace Com.HP.App.HPToolkit.HPDevice
             _substitutions[SubstitutionMarker + FixedFriendlyName + SubstitutionMarker] = devName;
             _substitutions[SubstitutionMarker + DeviceModel + SubstitutionMarker] = devModel;
             _substitutions[SubstitutionMarker + DevicePortName + SubstitutionMarker] = portName;
-            _substitutions[SubstitutionMarker + DeviceIpAddress + SubstitutionMarker] = addrsFromEnum;
+            _substitutions[SubstitutionMarker + DeviceIpAddress + SubstitutionMarker] = (addrsFromEnum != null && addrsFromEnum.Count > 0) ? addrsFromEnum[0] : null;
             _substitutions[SubstitutionMarker + DevicePort + SubstitutionMarker] = devPort;
 
 			// Substitutions for backwards compatibility
@@ -429,7 +429,7 @@ namespace Com.HP.App.HPToolkit.HPDevice
                             while (ex.InnerException != null)
                             {
                                 exceptMesg.Append("\r\n").Append(ex.InnerException.Message);
-                                ex = GetInnerException(ex.InnerException);
+                                ex = GetInnerException(ex);
                                 if (ex == null)
                                     break;
                             }
@@ -504,7 +504,7 @@ namespace Com.HP.App.HPToolkit.HPDevice
 
 				if (_substitutions.ContainsKey(token))
 				{
-					sb.Replace(token, _substitutions[token].ToString());
+					sb.Replace(token, Convert.ToString(_substitutions[token]));
 				}
 				else
 				{

@@ -124,7 +124,7 @@ namespace Com.HP.App.HPToolkit.HPDevice
         /// </summary>
         protected void AddDriverListToMasterList(DriverList driverList)
         {
-            DriverListModel [] driverListModelArray = driverList.Model;
+            DriverListModel [] driverListModelArray = driverList.Model ?? new DriverListModel[0];
             foreach(DriverListModel driverListModel in driverListModelArray)
             {
                 //check to see if inherited model
@@ -136,7 +136,7 @@ namespace Com.HP.App.HPToolkit.HPDevice
                 }
 
                 //put the model in the collection 
-                String [] driverArray = driverListModel.Driver;
+                String [] driverArray = driverListModel.Driver ?? new String[0];
                 foreach(String driverName in driverArray)
                 {
                     // BaseSet adds or replaces, so a driver name listed in several models ends up
