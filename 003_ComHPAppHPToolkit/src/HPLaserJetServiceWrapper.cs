@@ -110,20 +110,22 @@ namespace Com.HP.App.HPToolkit
 
         /// <summary>
         /// Explicit interface implementation: a subscriber added through IHPLaserJetService goes
-        /// into the public event, and at the same time a forwarding handler is attached to or
-        /// removed from the communicator's event.
+        /// into the public event, and one forwarding handler is attached to the communicator's
+        /// event; it is removed when the last subscriber goes.
         /// </summary>
         event EnumerationAddition IHPLaserJetService.ClientEnumerationAdditionEvent
         {
             add
             {
                 ClientEnumerationAdditionEvent += value;
+                _hsc.ClientEnumerationAdditionEvent -= new ServiceCommunicator.EnumerationAddition(_hsc_ClientEnumerationAdditionEvent);
                 _hsc.ClientEnumerationAdditionEvent += new ServiceCommunicator.EnumerationAddition(_hsc_ClientEnumerationAdditionEvent);
             }
             remove
             {
                 ClientEnumerationAdditionEvent -= value;
-                _hsc.ClientEnumerationAdditionEvent -= new ServiceCommunicator.EnumerationAddition(_hsc_ClientEnumerationAdditionEvent);
+                if (ClientEnumerationAdditionEvent == null)
+                    _hsc.ClientEnumerationAdditionEvent -= new ServiceCommunicator.EnumerationAddition(_hsc_ClientEnumerationAdditionEvent);
             }
         }
 
@@ -154,12 +156,14 @@ namespace Com.HP.App.HPToolkit
             add
             {
                 ClientEnumerationRemovalEvent += value;
+                _hsc.ClientEnumerationRemovalEvent -= new ServiceCommunicator.EnumerationRemoval(_hsc_ClientEnumerationRemovalEvent);
                 _hsc.ClientEnumerationRemovalEvent += new ServiceCommunicator.EnumerationRemoval(_hsc_ClientEnumerationRemovalEvent);
             }
             remove
             {
                 ClientEnumerationRemovalEvent -= value;
-                _hsc.ClientEnumerationRemovalEvent -= new ServiceCommunicator.EnumerationRemoval(_hsc_ClientEnumerationRemovalEvent);
+                if (ClientEnumerationRemovalEvent == null)
+                    _hsc.ClientEnumerationRemovalEvent -= new ServiceCommunicator.EnumerationRemoval(_hsc_ClientEnumerationRemovalEvent);
             }
         }
 
@@ -188,12 +192,14 @@ namespace Com.HP.App.HPToolkit
             add
             {
                 SonServiceCloseEvent += value;
+                _hsc.SonServiceCloseEvent -= new ServiceCommunicator.ServiceCloseDelegate(_hsc_SonServiceCloseEvent);
                 _hsc.SonServiceCloseEvent += new ServiceCommunicator.ServiceCloseDelegate(_hsc_SonServiceCloseEvent);
             }
             remove
             {
                 SonServiceCloseEvent -= value;
-                _hsc.SonServiceCloseEvent -= new ServiceCommunicator.ServiceCloseDelegate(_hsc_SonServiceCloseEvent);
+                if (SonServiceCloseEvent == null)
+                    _hsc.SonServiceCloseEvent -= new ServiceCommunicator.ServiceCloseDelegate(_hsc_SonServiceCloseEvent);
             }
         }
 

@@ -12,17 +12,26 @@ namespace HPTests.HPToolkit
         {
             IHPLaserJetService service = HPLaserJetServiceWrapper.Instance();
             Assert.Same(service, HPLaserJetServiceWrapper.Instance());
-            int additions = 0;
+            int additions = 0, otherAdditions = 0;
             string[] removed = null;
+            int removals = 0;
+            EnumerationAddition other = delegate { otherAdditions++; };
             service.ClientEnumerationAdditionEvent += delegate { additions++; };
+            service.ClientEnumerationAdditionEvent += other;
             service.ClientEnumerationRemovalEvent += delegate(string[] guids) { removed = guids; };
+            service.ClientEnumerationRemovalEvent += delegate { removals++; };
 
-            string guid = null;
+            string guid = null, second = null;
             using (TestHttpServer device = new TestHttpServer())
             {
                 device.Pages["/DevMgmt/ProductConfigDyn.xml"] = "<ProductConfig/>";
                 Assert.True(service.GetHttpDevice(device.Address, ServiceCommunicator.ConnectionMethod.Http, ref guid));
                 Assert.Equal(1, additions);
+                Assert.Equal(1, otherAdditions);
+                service.ClientEnumerationAdditionEvent -= other;
+                Assert.True(service.GetHttpDevice("localhost:" + device.Port, ServiceCommunicator.ConnectionMethod.Http, ref second));
+                Assert.Equal(2, additions);
+                Assert.Equal(1, otherAdditions);
 
                 DeviceResponse response = null;
                 Assert.True(service.HttpPutRequest(guid, new DeviceRequest { Uri = "/Settings.xml", Body = "<On/>" }, ref response));
@@ -38,7 +47,9 @@ namespace HPTests.HPToolkit
 
             // The device no longer answers: an enumeration drops it.
             service.ForceDeviceEnumerationInService();
-            Assert.Equal(new[] { guid }, removed);
+            Assert.Equal(2, removed.Length);
+            Assert.Contains(second, removed);
+            Assert.Equal(1, removals);
             ArrayList devices = null;
             Assert.True(service.ReturnListOfDevices(ref devices));
             Assert.DoesNotContain(guid, devices.ToArray());
