@@ -175,10 +175,10 @@ namespace Com.HP.App.HPToolkit
             pBytes = Marshal.StringToCoTaskMemAnsi(szString);
 
             // Send the converted ANSI string to the printer.
-            SendBytesToPrinter(szPrinterName, pBytes, dwCount);
+            bool bSuccess = SendBytesToPrinter(szPrinterName, pBytes, dwCount);
             Marshal.FreeCoTaskMem(pBytes);
 
-            return true;
+            return bSuccess;
         }
     }
 }

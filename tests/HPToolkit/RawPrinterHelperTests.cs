@@ -59,6 +59,7 @@ namespace HPTests.HPToolkit
 
                 Assert.False(SendBytes("No Such Printer", "raw bytes"));
                 Assert.False(RawPrinterHelper.SendFileToPrinter("No Such Printer", document));
+                Assert.False(RawPrinterHelper.SendStringToPrinter("No Such Printer", "text"));
             }
         }
     }
