@@ -231,7 +231,7 @@ namespace Com.HP.App.HPToolkit
 		/// that comforms to a .NET CultureInfo
 		/// </summary>
 		/// <param name="locales">comma seperated list of locales</param>
-		/// <returns>CultureInfo object for couldn't find a match</returns>
+		/// <returns>CultureInfo object, or null if no entry matches</returns>
 		protected CultureInfo RetrievePreferredCulture(string locales)
 		{
 			// Entries are tried in list order and the loop stops at the first culture returned;
@@ -239,7 +239,7 @@ namespace Com.HP.App.HPToolkit
 			string[] localeArray = locales.Split(',');
 			CultureInfo locale = null;
 
-			for (int i = 0; (locale == null); i++)
+			for (int i = 0; (locale == null) && (i < localeArray.Length); i++)
 			{
 				locale = RetrieveCulture(localeArray[i]);
 			}
@@ -251,7 +251,7 @@ namespace Com.HP.App.HPToolkit
 		/// Retrieve CultureInfo instance corresponding to passed in culture string
 		/// </summary>
 		/// <param name="locale">culture string ie: en;q=1.1</param>
-		/// <returns>CultureInfo</returns>
+		/// <returns>CultureInfo, or null for an unknown culture</returns>
 		protected CultureInfo RetrieveCulture(string locale)
 		{
 			string[] localArray = locale.Split(';');
@@ -264,15 +264,22 @@ namespace Com.HP.App.HPToolkit
 			//use the locale as it is.
             if ((lang.Equals("zh-CHT")) || (lang.Equals("zh-CHS")))
             {
-                // These two tags are not passed to CreateSpecificCulture; the current thread's UI
-                // culture is returned instead.
-                tempLocale = CultureInfo.CurrentUICulture;
+                // These two tags are not passed to CreateSpecificCulture; their own neutral
+                // culture is returned.
+                tempLocale = new CultureInfo(lang);
             }
             else
             {
                 // CreateSpecificCulture turns a neutral tag into a specific culture, for example
-                // "de" into de-DE.
-                tempLocale = CultureInfo.CreateSpecificCulture(lang);
+                // "de" into de-DE. An unknown tag gives null, so that the next entry is tried.
+                try
+                {
+                    tempLocale = CultureInfo.CreateSpecificCulture(lang);
+                }
+                catch (CultureNotFoundException)
+                {
+                    tempLocale = null;
+                }
             }
 
 			return tempLocale;

@@ -54,6 +54,16 @@ namespace HPTests.HPToolkit
         }
 
         [Fact]
+        public void CultureIsTheFirstKnownEntryAndTheChineseTagsAreKept()
+        {
+            Assert.Equal("de-DE", new StringFactory(null, "xx-nothing,de").CurrentCulture.Name);
+            Assert.Equal("en-US", new StringFactory(null, "xx-nothing").CurrentCulture.Name);
+            StringFactory chinese = new StringFactory(null, "zh-CHT");
+            Assert.Equal("zh-CHT", chinese.CurrentCulture.Name);
+            Assert.Equal("tw", chinese.Country);
+        }
+
+        [Fact]
         public void MissingKeyGivesThePlaceholderWithOrWithoutADevice()
         {
             StringFactory strings = new StringFactory(null, "ar-SA");
