@@ -57,7 +57,7 @@ namespace Com.HP.App.HPToolkit
                         string tStr = str.Substring(p+1, 2);
                         // A non-hex pair ends the run early, and only the n bytes parsed so far
                         // are decoded.
-                        tBuf[n] = (Byte) Int32.Parse(tStr, System.Globalization.NumberStyles.HexNumber);
+                        tBuf[n] = (Byte) Int32.Parse(tStr, System.Globalization.NumberStyles.AllowHexSpecifier);
                         n++;
                         p += 3;
                     }

@@ -208,7 +208,7 @@ namespace Com.HP.App.HPToolkit.HPDevice
                     }
                 }
                 // IPv6
-                else if ((_ipv6Addresses != null) && (_ipv6Addresses.Count > 0))
+                if ((_ipv6Addresses != null) && (_ipv6Addresses.Count > 0))
                 { 
                     return (string)_ipv6Addresses[0];
                 }
