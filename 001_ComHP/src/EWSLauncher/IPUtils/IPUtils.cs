@@ -39,7 +39,7 @@ namespace Com.HP.EWSLauncher.IPUtils
                 m_logger.LogInfo(String.Format("WebException in IsURLReachable() while checking connection {0}: {1}, status: {2}", url, webex.Message, webex.Status));
                 if (webex.Status == WebExceptionStatus.ProtocolError && ((HttpWebResponse)webex.Response) != null)
                 {
-                    if (((HttpWebResponse)webex.Response).StatusCode == HttpStatusCode.MovedPermanently || ((HttpWebResponse)webex.Response).StatusCode == HttpStatusCode.MovedPermanently)
+                    if (((HttpWebResponse)webex.Response).StatusCode == HttpStatusCode.MovedPermanently || ((HttpWebResponse)webex.Response).StatusCode == HttpStatusCode.TemporaryRedirect)
                     {
                         m_logger.LogInfo(String.Format("Server response code from checking connection {0}: {1}", url, ((HttpWebResponse)webex.Response).StatusCode));
                         m_logger.LogInfo(String.Format("\nthis is a redirect command from the device to switch to https:, setting the return value to true"));
@@ -50,6 +50,10 @@ namespace Com.HP.EWSLauncher.IPUtils
                 {
                     m_logger.LogInfo(String.Format("\tthe server responded but the certificate could not be validated \n\tthis is the expected behavior with an unsigned certificate, setting the return value to true"));
                     isReachable = true;
+                }
+                if (webex.Response != null)
+                {
+                    webex.Response.Close();
                 }
             }
             catch (Exception ex)

@@ -94,9 +94,11 @@ namespace Com.HP.App.Device.Discovery
                         DebugOutput.WriteLine("InstanceFinderUI: cancel was not clicked", (int)DebugOutput.Verbosity.Detailed);
                         friendlyName = form._selection;
                         form.Close();
+                        form.Dispose();
                     }
                     else
                     {
+                        form.Dispose();
                         return "Cancel";
                     }
                 }
