@@ -430,8 +430,6 @@ namespace Com.HP.App.HPToolkit.HPDevice
                             {
                                 exceptMesg.Append("\r\n").Append(ex.InnerException.Message);
                                 ex = GetInnerException(ex);
-                                if (ex == null)
-                                    break;
                             }
 
                             throw new DevKitBaseException("Failed to create class {0}: {1}", 1, className, exceptMesg.ToString());
