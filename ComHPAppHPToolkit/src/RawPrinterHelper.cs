@@ -93,7 +93,7 @@ namespace Com.HP.App.HPToolkit
                 // Create a directory.
                 StringBuilder fileNameWithPath = new StringBuilder();
                 fileNameWithPath.Append(Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData));
-                string appName = (string)Preferences.GetValue("AppName");
+                string appName = Preferences.GetValue("AppName");
                 if (appName == null)
                 {
                     appName = string.Empty;

@@ -121,7 +121,7 @@ namespace Com.HP.App.HPToolkit
             m_res = ResourceManager.CreateFileBasedResourceManager(
                 propertiesFilename, Preferences.GetValue("RootDirectory") + "/resources" +
                 Path.DirectorySeparatorChar + "strings" + Path.DirectorySeparatorChar, 
-                (Type)null);
+                null);
 
 			// Starts with no device, so GetString only consults the global resource.
 			m_DeviceLocation = null;
@@ -187,7 +187,7 @@ namespace Com.HP.App.HPToolkit
 						"resources" + Path.DirectorySeparatorChar + "strings" 
 						+ Path.DirectorySeparatorChar;
 					m_DeviceRes = ResourceManager.CreateFileBasedResourceManager(m_DeviceResName, 
-						m_DeviceLocation, (Type)null);
+						m_DeviceLocation, null);
 				}
 			}
 		}
@@ -445,7 +445,7 @@ namespace Com.HP.App.HPToolkit
 					// Each parent's strings are read from
 					// ProductsDirectory/<name>/resources/strings/, and spaces in the name become
 					// underscores in the resource base name.
-					resLocation = (string)(Preferences.GetValue("ProductsDirectory")) +
+					resLocation = Preferences.GetValue("ProductsDirectory") +
 						Path.DirectorySeparatorChar +
 						guidDevName + Path.DirectorySeparatorChar + 
 						"resources" + Path.DirectorySeparatorChar + 
@@ -453,7 +453,7 @@ namespace Com.HP.App.HPToolkit
 					try 
 					{
 						foundRes = ResourceManager.CreateFileBasedResourceManager(resName, 
-																								resLocation, (Type)null);
+																								resLocation, null);
 						// The first parent that has the key wins. An error on one parent is
 						// swallowed and the next parent is tried.
 						foundStr = foundRes.GetString(element, m_browserLocale);

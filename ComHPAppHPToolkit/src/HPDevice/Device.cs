@@ -368,8 +368,7 @@ namespace Com.HP.App.HPToolkit.HPDevice
                         if (vt == null)
                         {
                             // handle reference
-                            p = p as string;
-                            p = BaseGet((string)p);
+                            p = BaseGet(p as string);
                         }
                         else
                         {
@@ -522,8 +521,7 @@ namespace Com.HP.App.HPToolkit.HPDevice
 			if (val.StartsWith("$$") && val.EndsWith("$$"))
 			{
 				// strip off $$s and return the associated object from the container
-				result = val.Replace("$$", "");
-				result = this.BaseGet((string)result); 
+				result = this.BaseGet(val.Replace("$$", ""));
 			}
 
 			return result;

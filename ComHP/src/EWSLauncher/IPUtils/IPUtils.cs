@@ -37,7 +37,7 @@ namespace Com.HP.EWSLauncher.IPUtils
             catch (System.Net.WebException webex)
             {
                 m_logger.LogInfo(String.Format("WebException in IsURLReachable() while checking connection {0}: {1}, status: {2}", url, webex.Message, webex.Status));
-                if (webex.Status == WebExceptionStatus.ProtocolError && ((HttpWebResponse)webex.Response) != null)
+                if (webex.Status == WebExceptionStatus.ProtocolError && webex.Response != null)
                 {
                     if (((HttpWebResponse)webex.Response).StatusCode == HttpStatusCode.MovedPermanently || ((HttpWebResponse)webex.Response).StatusCode == HttpStatusCode.TemporaryRedirect)
                     {

@@ -38,7 +38,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
         {
             if (m_didChannelOpen)
             {
-                bool status = Com.HP.App.Device.HPHTTPProxy.HPStreams.USBCompStreamsInterface64.CloseBulk();
+                bool status = USBCompStreamsInterface64.CloseBulk();
                 if (!status)
                     throw new System.Exception("CompositeStream64.CloseBulk() exception: " + Address);
             }
@@ -89,7 +89,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
                 byte[] array = new byte[1];
                 if (0 < Read(array, 0, 1))
                 {
-                    returnValue = (int)array[0];
+                    returnValue = array[0];
                 }
             }
 
@@ -104,7 +104,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
             {
                 readSize = (ulong)buffer.Length;
 
-                bool status = Com.HP.App.Device.HPHTTPProxy.HPStreams.USBCompStreamsInterface64.ReadBulk(buffer, ref readSize);
+                bool status = USBCompStreamsInterface64.ReadBulk(buffer, ref readSize);
 
                 if (!status)
                     return -1;
@@ -122,7 +122,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
 
             if (m_didChannelOpen && size != 0)
             {
-                bool status = Com.HP.App.Device.HPHTTPProxy.HPStreams.USBCompStreamsInterface64.ReadBulk(tmpBuffer, ref size);
+                bool status = USBCompStreamsInterface64.ReadBulk(tmpBuffer, ref size);
                 if (!status)
                     return 0;
 
@@ -156,7 +156,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
             {
                 ulong writeLength = (ulong)length;
 
-                bool status = Com.HP.App.Device.HPHTTPProxy.HPStreams.USBCompStreamsInterface64.WriteBulk(tmpBuffer, ref writeLength);
+                bool status = USBCompStreamsInterface64.WriteBulk(tmpBuffer, ref writeLength);
 
                 if (!status)
                     throw new System.Exception("CompositeStreams64.WriteBulk(): " + Address);

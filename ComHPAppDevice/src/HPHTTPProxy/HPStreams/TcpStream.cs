@@ -233,7 +233,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
         public override long Seek(long offset, SeekOrigin origin)
         {
             // for this stream Seek is a NO-OP
-            return (long)0;
+            return 0;
         }
 
 

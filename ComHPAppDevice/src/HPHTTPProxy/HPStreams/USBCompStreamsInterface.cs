@@ -11,7 +11,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
     /// </summary>
     public class USBCompStreamsInterface : ICompStreamsInterface
     {
-        Com.HP.App.HPTools.LogTools.ILogger m_logger;
+        ILogger m_logger;
 
         /// <summary>
         /// Buffers data read from the device. Reads from the device go through this buffer so that
@@ -140,7 +140,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
         /// class constructor
         /// </summary>
         /// <param name="logger">Logging object</param>
-        public USBCompStreamsInterface(Com.HP.App.HPTools.LogTools.ILogger logger)
+        public USBCompStreamsInterface(ILogger logger)
         {
             m_logger = logger;
             m_readBuffer = new ReadBuffer(logger);

@@ -38,7 +38,7 @@ namespace Com.HP.App.Device.Discovery
                 if (friendlyName != null && friendlyName.Length > 0)
                 {
                     string regPrinterPath = Path.Combine(PrintersRegPath, friendlyName);
-                    string portName = (string)m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "Port");
+                    string portName = m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "Port");
                     bool supportsLocalConnection = !portName.Contains("USB") && !portName.Contains("DOT4");
                     CListRow row = new CListRow(friendlyName, driverName, supportsLocalConnection);
                     rowsList.Add(row);
@@ -59,7 +59,7 @@ namespace Com.HP.App.Device.Discovery
             {
                 // Get driverName from registry
                 string regPrinterPath = Path.Combine(PrintersRegPath, printer);
-                string driverVal = (string)m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "Printer Driver");
+                string driverVal = m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "Printer Driver");
                 if (driverVal != null && driverVal.Equals(driverName))
                 {
                     serialsPerDriver.Add(printer);
@@ -112,7 +112,7 @@ namespace Com.HP.App.Device.Discovery
             DebugOutput.WriteLine("Retrieving IPv4 address for printer friendly name: {0}", (int)DebugOutput.Verbosity.Verbose, printerFriendlyName);
 
             string regPrinterPath = Path.Combine(PrintersRegPath, printerFriendlyName);
-            string portName = (string)m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "Port");
+            string portName = m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "Port");
 
             DebugOutput.WriteLine("Port name: {0}", (int)DebugOutput.Verbosity.Detailed, portName);
 
@@ -136,7 +136,7 @@ namespace Com.HP.App.Device.Discovery
             DebugOutput.WriteLine("Retrieving IPv6 address for printer friendly name: {0}", (int)DebugOutput.Verbosity.Verbose, printerFriendlyName);
 
             string regPrinterPath = Path.Combine(PrintersRegPath, printerFriendlyName);
-            string portName = (string)m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "Port");
+            string portName = m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "Port");
 
             DebugOutput.WriteLine("Port name: {0}", (int)DebugOutput.Verbosity.Detailed, portName);
 
@@ -160,7 +160,7 @@ namespace Com.HP.App.Device.Discovery
             DebugOutput.WriteLine("Retrieving port for printer friendly name: {0}", (int)DebugOutput.Verbosity.Verbose, printerFriendlyName);
 
             string regPrinterPath = Path.Combine(PrintersRegPath, printerFriendlyName);
-            string portName = (string)m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "Port");
+            string portName = m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "Port");
 
             DebugOutput.WriteLine("Port name: {0}", (int)DebugOutput.Verbosity.Detailed, portName);
 
@@ -185,7 +185,7 @@ namespace Com.HP.App.Device.Discovery
             string ipAddress = string.Empty;
 
             // Get Ip address from registry
-            ipAddress = (string)m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "IPAddress");
+            ipAddress = m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "IPAddress");
             DebugOutput.WriteLine("IPv4 address from registry: {0}", (int)DebugOutput.Verbosity.Detailed, ipAddress);
 
             IPAddress parsedIpAddress;
@@ -250,13 +250,13 @@ namespace Com.HP.App.Device.Discovery
             string macAddress;
 
             // Get Mac address from registry
-            macAddress = (string)m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "HWAddress");
+            macAddress = m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "HWAddress");
             DebugOutput.WriteLine("MAC address using HWAddress: {0}", (int)DebugOutput.Verbosity.Detailed, macAddress);
 
             if (string.IsNullOrEmpty(macAddress))
             {
                 // If Mac address cannot be found using HWAddress, then use DeviceGUID.
-                macAddress = (string)m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "DeviceGUID");
+                macAddress = m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "DeviceGUID");
                 DebugOutput.WriteLine("MAC address using DeviceGUID: {0}", (int)DebugOutput.Verbosity.Detailed, macAddress);
 
                 if (string.IsNullOrEmpty(macAddress))
@@ -274,7 +274,7 @@ namespace Com.HP.App.Device.Discovery
             string ipAddress = string.Empty;
 
             // Get Ip address from registry
-            ipAddress = (string)m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "IPAddress");
+            ipAddress = m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "IPAddress");
             DebugOutput.WriteLine("IPv4 address from registry: {0}", (int)DebugOutput.Verbosity.Detailed, ipAddress);
 
             IPAddress parsedIpAddress;
@@ -339,13 +339,13 @@ namespace Com.HP.App.Device.Discovery
             string macAddress;
 
             // Get Mac address from registry
-            macAddress = (string)m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "HWAddress");
+            macAddress = m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "HWAddress");
             DebugOutput.WriteLine("MAC address using HWAddress: {0}", (int)DebugOutput.Verbosity.Detailed, macAddress);
 
             if (string.IsNullOrEmpty(macAddress))
             {
                 // If Mac address cannot be found using HWAddress, then use DeviceGUID.
-                macAddress = (string)m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "DeviceGUID");
+                macAddress = m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "DeviceGUID");
                 DebugOutput.WriteLine("MAC address using DeviceGUID: {0}", (int)DebugOutput.Verbosity.Detailed, macAddress);
 
                 if (string.IsNullOrEmpty(macAddress))
