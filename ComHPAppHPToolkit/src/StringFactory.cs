@@ -10,7 +10,6 @@
  */
 using System;
 using System.IO;
-using System.Text;
 using System.Collections;
 using System.Resources;
 using System.Globalization;
@@ -73,7 +72,7 @@ namespace Com.HP.App.HPToolkit
 			if (propertiesFilename == null)
 			{
                 // Default resource base name when the caller passes none.
-                propertiesFilename = String.Format("{0}", "GlobalStrings.properties");
+                propertiesFilename = "GlobalStrings.properties";
 			}
 			// Check for null, and if it is then
 			// Default to en-US
@@ -81,7 +80,7 @@ namespace Com.HP.App.HPToolkit
 			{
 				cInfoPref = new CultureInfo("en-US");
 			}
-			m_PropertiesFilename = String.Format("{0}", propertiesFilename);
+			m_PropertiesFilename = propertiesFilename;
 			try
 			{
                 // Serbian cultures are kept whole. Any other culture is rebuilt from its
@@ -204,8 +203,7 @@ namespace Com.HP.App.HPToolkit
 				{
 					// Spaces become underscores, so a model "Model A1" gives the resource name
 					// "Model_A1".
-					string fixedName = value.Replace(' ', '_');
-					m_DeviceResName = fixedName;
+					m_DeviceResName = value.Replace(' ', '_');
 				}
 			}
 		}
@@ -351,7 +349,7 @@ namespace Com.HP.App.HPToolkit
                 {
                     // A missing key yields a visible placeholder instead of null, so this method
                     // never returns null.
-                    returnVal = new StringBuilder("Key " + element + " not found.").ToString();
+                    returnVal = "Key " + element + " not found.";
                 }
 			}
             catch (Exception ex)
@@ -359,7 +357,7 @@ namespace Com.HP.App.HPToolkit
                 // Exceptions from either resource are logged at activity level and also produce
                 // the placeholder.
                 DebugOutput.WriteLine(ex.Message, (int) DebugModes.ACTIVITY);
-                returnVal = new StringBuilder("Key " + element + " not found.").ToString();
+                returnVal = "Key " + element + " not found.";
             }
 
 			return returnVal;
@@ -434,14 +432,12 @@ namespace Com.HP.App.HPToolkit
 			try
 			{
 				string guidDevName = null;
-				string fixedName = null;
 				string resName = null;
 				string resLocation = null;
 				for(int x = 1; x <= m_DeviceInheritanceList.Count; x++)
 				{
 					guidDevName = (string) m_DeviceInheritanceList[x];
-					fixedName = guidDevName.Replace(' ', '_');
-					resName = fixedName;
+					resName = guidDevName.Replace(' ', '_');
 					// Each parent's strings are read from
 					// ProductsDirectory/<name>/resources/strings/, and spaces in the name become
 					// underscores in the resource base name.

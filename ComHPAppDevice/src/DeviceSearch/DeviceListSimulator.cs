@@ -67,10 +67,8 @@ namespace Com.HP.App.Device.DeviceSearch
 
             try
             {
-                Type deviceSimulatorType = typeof(DeviceSimulator);
-
                 XmlSerializer thisSerializer = new
-                    XmlSerializer(deviceSimulatorType);
+                    XmlSerializer(typeof(DeviceSimulator));
 
                 deviceSimulator = (DeviceSimulator)thisSerializer.
                     Deserialize(deviceSimulatorStream);

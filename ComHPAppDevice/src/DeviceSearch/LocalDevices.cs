@@ -831,8 +831,7 @@ namespace Com.HP.App.Device.DeviceSearch
                     try
                     {
                         // Instantiate an XmlSerializer of the required type.
-                        System.Type type = typeof(SupportedDeviceList);
-                        System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(type);
+                        System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(SupportedDeviceList));
                         // Deserialize the saved file into the filter object
                         XmlReaderSettings readerSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
                         using (XmlReader reader = XmlReader.Create(supportedListStream, readerSettings))

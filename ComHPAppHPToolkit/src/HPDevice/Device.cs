@@ -539,8 +539,7 @@ namespace Com.HP.App.HPToolkit.HPDevice
 					// xml resource
 					try
 					{
-						Type type = typeof(DeviceDefinition);
-						XmlSerializer serializer = new XmlSerializer(type);
+						XmlSerializer serializer = new XmlSerializer(typeof(DeviceDefinition));
                         return (DeviceDefinition)serializer.Deserialize(stream);
 					}
 					catch (Exception ex)
@@ -563,8 +562,7 @@ namespace Com.HP.App.HPToolkit.HPDevice
 					// the xml data
 					try
 					{
-						Type type = typeof(DeviceDefinition);
-						XmlSerializer serializer = new XmlSerializer(type);
+						XmlSerializer serializer = new XmlSerializer(typeof(DeviceDefinition));
 
                         return (DeviceDefinition)serializer.Deserialize(fileStream);
 					}

@@ -103,8 +103,7 @@ namespace Com.HP.App.HPToolkit.HPDevice
             {
                 try 
                 {
-                    Type classType = typeof(DriverList);
-                    XmlSerializer xs = new System.Xml.Serialization.XmlSerializer(classType);
+                    XmlSerializer xs = new System.Xml.Serialization.XmlSerializer(typeof(DriverList));
                     return (DriverList) xs.Deserialize(fs);
                 }
                 catch (Exception ex)

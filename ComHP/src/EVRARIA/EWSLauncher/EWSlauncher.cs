@@ -29,8 +29,7 @@ namespace Com.HP.EVRARIA.EWSLauncher
 		static void Main(string[] args)
 		{
 			HPLogger hplogger = new HPLogger(true);
-			ILogger logger = hplogger;
-            EWSLauncher ewsl = new EWSLauncher(args, logger);
+            EWSLauncher ewsl = new EWSLauncher(args, hplogger);
 			RegistryImpl registryImpl = new RegistryImpl(null);
 			PrinterRegInfo printerRegObj = new PrinterRegInfo(registryImpl);
 			IRBacabod rbacabodImpl = new RBacabodMarshaller();

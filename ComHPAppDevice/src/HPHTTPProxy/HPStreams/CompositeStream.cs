@@ -77,8 +77,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
             if (m_didChannelOpen)
             {
                 //Close the bulk-channel
-                bool closeBulkStatus = false;
-                closeBulkStatus = m_compStreamsInterface.CloseBulkShim();
+                bool closeBulkStatus = m_compStreamsInterface.CloseBulkShim();
                 if (false == closeBulkStatus)
                 {
                     throw new System.Exception("CompositeStreams.CloseBulk(): " + Address);
@@ -158,8 +157,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
             {
                 //Read the printer's response to our request
                 bytesRead = (ulong)buffer.Length;
-                bool readStatus = false;
-                readStatus = m_compStreamsInterface.ReadBulkShim(buffer, ref bytesRead);
+                bool readStatus = m_compStreamsInterface.ReadBulkShim(buffer, ref bytesRead);
                 if (false == readStatus)
                 {
                     return -1;
@@ -181,22 +179,13 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
         /// <seealso cref="Read(byte[])" />
         public override int Read(byte[] buffer, int offset, int count)
         {
-            byte[] sourceBuf = buffer;
             ulong numBytesToRead = (ulong)count;
             byte[] destBuf = new byte[numBytesToRead];
-
-            // Some checking of the parameters
-            if (0 <= offset && 0 <= numBytesToRead)
-            {
-                int arrayMax = offset + count;
-                int bufferLength = (buffer.Length < arrayMax) ? arrayMax : buffer.Length;
-            }
 
             if (m_didChannelOpen && (0 != numBytesToRead))
             {
                 //Read the printer's response to our request
-                bool readStatus = false;
-                readStatus = m_compStreamsInterface.ReadBulkShim(destBuf, ref numBytesToRead);
+                bool readStatus = m_compStreamsInterface.ReadBulkShim(destBuf, ref numBytesToRead);
                 if (false == readStatus)
                 {
                     return 0;
@@ -206,7 +195,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
                 // expected by our caller
                 for (int txIndex = 0; txIndex < destBuf.Length; txIndex++)
                 {
-                    sourceBuf[txIndex + offset] = destBuf[txIndex];
+                    buffer[txIndex + offset] = destBuf[txIndex];
                 }
 
                 return (int)numBytesToRead;
@@ -223,30 +212,20 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
         /// <param name="count">Transmitted data size</param>
         public override void Write(byte[] buffer, int offset, int count)
         {
-            int length = count;
-            byte[] sourceBuf = buffer;
-            byte[] destBuf = new byte[length];
-
-            // Some checking of the parameters
-            if (0 <= offset && 0 <= length)
-            {
-                int arrayMax = offset + length;
-                int bufferLength = sourceBuf.Length;
-            }
+            byte[] destBuf = new byte[count];
 
             // Copy the caller's data, starting at the given offset, into the
             // buffer that is sent to the printer
             for (int i = 0; i < destBuf.Length; i++)
             {
-                destBuf[i] = sourceBuf[i + offset];
+                destBuf[i] = buffer[i + offset];
             }
 
             if (m_didChannelOpen)
             {
                 //Send message to printer
-                ulong bytesWritten = (ulong)length;
-                bool writeStatus = false;
-                writeStatus = m_compStreamsInterface.WriteBulkShim(destBuf, ref bytesWritten);
+                ulong bytesWritten = (ulong)count;
+                bool writeStatus = m_compStreamsInterface.WriteBulkShim(destBuf, ref bytesWritten);
                 if (false == writeStatus)
                 {
                     throw new System.Exception("CompositeStreams.WriteBulk(): " + Address);

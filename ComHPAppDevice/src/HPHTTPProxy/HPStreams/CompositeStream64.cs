@@ -115,8 +115,6 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
 
         public override int Read(byte[] buffer, int offset, int count)
         {
-            byte[] buf = buffer;
-
             ulong size = (ulong)count;
             byte[] tmpBuffer = new byte[size];
 
@@ -128,7 +126,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
 
                 for (int i = 0; i < tmpBuffer.Length; i++)
                 {
-                    buf[i + offset] = tmpBuffer[i];
+                    buffer[i + offset] = tmpBuffer[i];
                 }
 
                 return (int)size;
@@ -143,18 +141,16 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
 
         public override void Write(byte[] buffer, int offset, int count)
         {
-            int length = count;
-            byte[] buf = buffer;
-            byte[] tmpBuffer = new byte[length];
+            byte[] tmpBuffer = new byte[count];
 
             for (int i = 0; i < tmpBuffer.Length; i++)
             {
-                tmpBuffer[i] = buf[i + offset];
+                tmpBuffer[i] = buffer[i + offset];
             }
 
             if (m_didChannelOpen)
             {
-                ulong writeLength = (ulong)length;
+                ulong writeLength = (ulong)count;
 
                 bool status = USBCompStreamsInterface64.WriteBulk(tmpBuffer, ref writeLength);
 

@@ -208,7 +208,6 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
         /// or -1 in cases of error</returns>
         public override Int32 Read(Byte[] buffer, Int32 offset, Int32 count)
         {
-            Byte[] arr = buffer;
             UInt64 nBytes = (UInt64)count;
             Byte[] readBytes = new byte[nBytes];
 
@@ -224,7 +223,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
 
                     for (int i = 0; i < readBytes.Length; i++)
                     {
-                        arr[i + offset] = readBytes[i];
+                        buffer[i + offset] = readBytes[i];
                     }
 
                     //success
@@ -249,19 +248,17 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
         /// <param name="count">maximum number of bytes to write</param>
         public override void Write(Byte[] buffer, Int32 offset, Int32 count)
         {
-            Int32 nBytes = count;
-            Byte[] arr = buffer;
-            Byte[] data = new byte[nBytes];
+            Byte[] data = new byte[count];
 
             // Pull out the bytes in the size that we are actually writing
             for (int i = 0; i < data.Length; i++)
             {
-                data[i] = arr[i + offset];
+                data[i] = buffer[i + offset];
             }
 
             if (m_didChannelOpen)
             {
-                UInt64 sendSizeBytes = (UInt64)nBytes;
+                UInt64 sendSizeBytes = (UInt64)count;
                 Boolean success = Dot4StreamsInterface.Write(data, ref sendSizeBytes);
 
                 if (!success)

@@ -53,8 +53,7 @@ namespace Com.HP.App.Device.HPHTTPProxy.HPStreams
         public static bool CertCallback(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors errs)
         {
             // just accept all certificates
-            bool returnValue = true;
-            return returnValue;
+            return true;
         }
 		
 		public override bool CanRead

@@ -182,7 +182,7 @@ namespace Com.HP.App.Device.Discovery
         private string GetIPv4AddressFromHPPortMonitor(string portName)
         {
             string regPrinterPath = Path.Combine(HPPortMonitorRegPath, portName);
-            string ipAddress = string.Empty;
+            string ipAddress;
 
             // Get Ip address from registry
             ipAddress = m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "IPAddress");
@@ -271,7 +271,7 @@ namespace Com.HP.App.Device.Discovery
         private string GetIPv4AddressFromMSPortMonitor(string portName)
         {
             string regPrinterPath = Path.Combine(MSPortMonitorRegPath, portName);
-            string ipAddress = string.Empty;
+            string ipAddress;
 
             // Get Ip address from registry
             ipAddress = m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "IPAddress");
