@@ -431,19 +431,19 @@ namespace Com.HP.App.HPToolkit
 			String foundStr = null;
 			try
 			{
-				string guidDevName = null;
+				string modelName = null;
 				string resName = null;
 				string resLocation = null;
 				for(int x = 1; x <= m_DeviceInheritanceList.Count; x++)
 				{
-					guidDevName = (string) m_DeviceInheritanceList[x];
-					resName = guidDevName.Replace(' ', '_');
+					modelName = (string) m_DeviceInheritanceList[x];
+					resName = modelName.Replace(' ', '_');
 					// Each parent's strings are read from
 					// ProductsDirectory/<name>/resources/strings/, and spaces in the name become
 					// underscores in the resource base name.
 					resLocation = Preferences.GetValue("ProductsDirectory") +
 						Path.DirectorySeparatorChar +
-						guidDevName + Path.DirectorySeparatorChar + 
+						modelName + Path.DirectorySeparatorChar + 
 						"resources" + Path.DirectorySeparatorChar + 
 						"strings" + Path.DirectorySeparatorChar;
 					try 

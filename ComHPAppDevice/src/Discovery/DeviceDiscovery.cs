@@ -60,8 +60,8 @@ namespace Com.HP.App.Device.Discovery
                     return null;
                 }
 
-                int numDevsAlreadyConfigured = 0;
-                errCode = m_rBacabod.GetNumDiscoveredDevices(out numDevsAlreadyConfigured);
+                int numDiscoveredDevices = 0;
+                errCode = m_rBacabod.GetNumDiscoveredDevices(out numDiscoveredDevices);
 
                 if (errCode != SDIERR.SDI_SUCCESS)
                 {
@@ -71,9 +71,9 @@ namespace Com.HP.App.Device.Discovery
                 }
 
                 m_logger.LogInfo(string.Format("{0} devices discovered with MAC address {1}", 
-                    numDevsAlreadyConfigured, macAddress), LogMessageType.Info);
+                    numDiscoveredDevices, macAddress), LogMessageType.Info);
 
-                if (numDevsAlreadyConfigured == 0)
+                if (numDiscoveredDevices == 0)
                 {
                     m_logger.LogError(string.Format("No device with MAC address {0} found.", macAddress), LogMessageType.Info);
                     m_rBacabod.Shutdown(true);
@@ -205,8 +205,8 @@ namespace Com.HP.App.Device.Discovery
                     return null;
                 }
 
-                int numDevsAlreadyConfigured = 0;
-                errCode = m_rBacabod.GetNumDiscoveredDevices(out numDevsAlreadyConfigured);
+                int numDiscoveredDevices = 0;
+                errCode = m_rBacabod.GetNumDiscoveredDevices(out numDiscoveredDevices);
 
                 if (errCode != SDIERR.SDI_SUCCESS)
                 {
@@ -216,9 +216,9 @@ namespace Com.HP.App.Device.Discovery
                 }
 
                 m_logger.LogInfo(string.Format("{0} devices discovered with MAC address {1}", 
-                    numDevsAlreadyConfigured, macAddress), LogMessageType.Info);
+                    numDiscoveredDevices, macAddress), LogMessageType.Info);
 
-                if (numDevsAlreadyConfigured == 0)
+                if (numDiscoveredDevices == 0)
                 {
                     m_logger.LogError(string.Format("No device with MAC address {0} found.", macAddress), LogMessageType.Info);
                     m_rBacabod.Shutdown(true);
@@ -306,8 +306,8 @@ namespace Com.HP.App.Device.Discovery
                     return null;
                 }
 
-                int numDevsAlreadyConfigured = 0;
-                errCode = m_rBacabod.GetNumDiscoveredDevices(out numDevsAlreadyConfigured);
+                int numDiscoveredDevices = 0;
+                errCode = m_rBacabod.GetNumDiscoveredDevices(out numDiscoveredDevices);
 
                 if (errCode != SDIERR.SDI_SUCCESS)
                 {
@@ -317,9 +317,9 @@ namespace Com.HP.App.Device.Discovery
                 }
 
                 m_logger.LogInfo(string.Format("{0} devices discovered with MAC address {1}", 
-                    numDevsAlreadyConfigured, macAddress), LogMessageType.Info);
+                    numDiscoveredDevices, macAddress), LogMessageType.Info);
 
-                if (numDevsAlreadyConfigured == 0)
+                if (numDiscoveredDevices == 0)
                 {
                     m_logger.LogError(string.Format("No device with MAC address {0} found.", macAddress), LogMessageType.Info);
                     m_rBacabod.Shutdown(true);

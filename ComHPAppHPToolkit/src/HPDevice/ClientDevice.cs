@@ -3,6 +3,7 @@ using System.Text;
 using System.Net;
 using System.Collections;
 using System.Collections.Specialized;
+using Com.HP.App.HPTools.HPDebug;
 
 namespace Com.HP.App.HPToolkit.HPDevice
 {
@@ -332,8 +333,8 @@ namespace Com.HP.App.HPToolkit.HPDevice
 					}
 					catch(Exception ex)
 					{
-                        Com.HP.App.HPTools.HPDebug.DebugOutput.WriteLine("Exception occurred while removing device {0}: {1}", 
-                            1,
+                        DebugOutput.WriteLine("Exception occurred while removing device {0}: {1}", 
+                            (int) DebugModes.PROD_ERROR,
                             this.PortName,
                             ex.Message);
 					}

@@ -431,7 +431,7 @@ namespace Com.HP.App.HPToolkit.HPDevice
                                 ex = GetInnerException(ex);
                             }
 
-                            throw new DevKitBaseException("Failed to create class {0}: {1}", 1, className, exceptMesg.ToString());
+                            throw new DevKitBaseException("Failed to create class {0}: {1}", (int) DebugModes.PROD_ERROR, className, exceptMesg.ToString());
                         }
                     }
                 }
@@ -545,7 +545,7 @@ namespace Com.HP.App.HPToolkit.HPDevice
 					catch (Exception ex)
 					{
 						DebugOutput.WriteLine("---> Device.RetrieveDeviceDefinitionObj:  Error: " +
-							ex.Message, 1);
+							ex.Message, (int) DebugModes.PROD_ERROR);
 						throw ex;
 					}
 				}
@@ -569,7 +569,7 @@ namespace Com.HP.App.HPToolkit.HPDevice
 					catch (Exception ex)
 					{
 						DebugOutput.WriteLine("---> Device.RetrieveDeviceDefinitionObj:  Error: " +
-							ex.Message, 1);
+							ex.Message, (int) DebugModes.PROD_ERROR);
 						throw ex;
 					}
 				}

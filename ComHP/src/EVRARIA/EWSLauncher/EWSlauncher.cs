@@ -93,10 +93,10 @@ namespace Com.HP.EVRARIA.EWSLauncher
 				return;
 			}
 			else
-				DebugOutput.WriteLine("EWSLauncher: Command Line _args: {0}", 3, _args);
+				DebugOutput.WriteLine("EWSLauncher: Command Line _args: {0}", (int)DebugOutput.Verbosity.Verbose, _args);
 
             int prodNamePos = Array.IndexOf(_args, "/prod");
-            int nfrName = Array.IndexOf(_args, "/prfn");
+            int friendlyNamePos = Array.IndexOf(_args, "/prfn");
 			int cultPos = Array.IndexOf(_args, "/culture");
 			
 			if( (argc > 0) )
@@ -105,21 +105,21 @@ namespace Com.HP.EVRARIA.EWSLauncher
 				{
 					// setting the printer name
 					_driverName = (string)_args.GetValue(prodNamePos + 1);
-					DebugOutput.WriteLine("EWSLauncher: _args prod = {0}", 3, _driverName);
+					DebugOutput.WriteLine("EWSLauncher: _args prod = {0}", (int)DebugOutput.Verbosity.Verbose, _driverName);
 				}
 
-                if (nfrName >= 0 && nfrName < argc && nfrName + 1 < argc)
+                if (friendlyNamePos >= 0 && friendlyNamePos < argc && friendlyNamePos + 1 < argc)
                 {
                     // setting the printer friendly name
-					_friendlyName = (string)_args.GetValue(nfrName + 1);
-                    DebugOutput.WriteLine("EWSLauncher: _args prfn = {0}", 3, _friendlyName);
+					_friendlyName = (string)_args.GetValue(friendlyNamePos + 1);
+                    DebugOutput.WriteLine("EWSLauncher: _args prfn = {0}", (int)DebugOutput.Verbosity.Verbose, _friendlyName);
                 }
 				
 				if(cultPos >= 0 && cultPos < argc && cultPos+1 < argc)
 				{
 					// setting the culture
 					_testCulture = (string)_args.GetValue(cultPos+1);
-					DebugOutput.WriteLine("EWSLauncher: _args culture = {0}", 3, _testCulture);
+					DebugOutput.WriteLine("EWSLauncher: _args culture = {0}", (int)DebugOutput.Verbosity.Verbose, _testCulture);
 				}
 
 				WindowsIdentity wi = WindowsIdentity.GetCurrent();
@@ -385,9 +385,9 @@ namespace Com.HP.EVRARIA.EWSLauncher
             }
             else
             {
-                DebugOutput.WriteLine("EWSLauncher (LaunchGuestAccountUI): launching ui", 4);
+                DebugOutput.WriteLine("EWSLauncher (LaunchGuestAccountUI): launching ui", (int)DebugOutput.Verbosity.Detailed);
                 guestAcctUI.ShowDialog();
-                DebugOutput.WriteLine("EWSLauncher (LaunchGuestAccountUI): ui close called", 4);
+                DebugOutput.WriteLine("EWSLauncher (LaunchGuestAccountUI): ui close called", (int)DebugOutput.Verbosity.Detailed);
                 guestAcctUI.Close();
             }
 
@@ -400,7 +400,7 @@ namespace Com.HP.EVRARIA.EWSLauncher
 		/// </summary>
         private void LaunchNoConnectionUI(string friendlyName)
         {
-            DebugOutput.WriteLine("EWSLauncher (LaunchNoConnectionUI): called", 4);
+            DebugOutput.WriteLine("EWSLauncher (LaunchNoConnectionUI): called", (int)DebugOutput.Verbosity.Detailed);
 
             String testCulture = null;
             if (_testCulture != String.Empty)
@@ -417,9 +417,9 @@ namespace Com.HP.EVRARIA.EWSLauncher
             else
             {
 
-                DebugOutput.WriteLine("EWSLauncher (LaunchNoConnectionUI): launching ui", 4);
+                DebugOutput.WriteLine("EWSLauncher (LaunchNoConnectionUI): launching ui", (int)DebugOutput.Verbosity.Detailed);
                 connUi.ShowDialog();
-                DebugOutput.WriteLine("EWSLauncher (LaunchNoConnectionUI): ui close called", 4);
+                DebugOutput.WriteLine("EWSLauncher (LaunchNoConnectionUI): ui close called", (int)DebugOutput.Verbosity.Detailed);
                 connUi.Close();
             }
 

@@ -52,7 +52,7 @@ namespace Com.HP.App.Device.Discovery
             DebugOutput.WriteLine("Retrieving port for driver name: {0}", (int)DebugOutput.Verbosity.Verbose, driverName);
 
             string friendlyName = string.Empty; // set a default value
-            List<string> serialsPerDriver = new List<string>();
+            List<string> printersPerDriver = new List<string>();
             List<string> printers = m_registry.GetSubKeyNames(RegistryHive.LocalMachine, PrintersRegPath); // get all printer names
 
             foreach (var printer in printers)
@@ -62,19 +62,19 @@ namespace Com.HP.App.Device.Discovery
                 string driverVal = m_registry.ReadStringValue(RegistryHive.LocalMachine, regPrinterPath, "Printer Driver");
                 if (driverVal != null && driverVal.Equals(driverName))
                 {
-                    serialsPerDriver.Add(printer);
+                    printersPerDriver.Add(printer);
                 }
             }
-            if (serialsPerDriver.Count == 1)
+            if (printersPerDriver.Count == 1)
             {
-                friendlyName = serialsPerDriver[0];
+                friendlyName = printersPerDriver[0];
             }
-            else if (serialsPerDriver.Count > 1)
+            else if (printersPerDriver.Count > 1)
             {
                 if (_usingMock)
                 {
                     _result = "Launch InstanceFinderUI";
-                    foreach (string printerName in serialsPerDriver)
+                    foreach (string printerName in printersPerDriver)
                     {
                         if (printerName != null && printerName.Length > 0)
                         {
@@ -85,7 +85,7 @@ namespace Com.HP.App.Device.Discovery
                 else
                 {
                     InstanceFinderUI form = new InstanceFinderUI(null);
-                    form._displayList = CreateDisplayList(serialsPerDriver, driverName);
+                    form._displayList = CreateDisplayList(printersPerDriver, driverName);
                     DebugOutput.WriteLine("Launch: InstanceFinderUI created, now showing UI", (int)DebugOutput.Verbosity.Detailed);
 
                     DialogResult result = form.ShowDialog();
